@@ -1,7 +1,7 @@
 // The hosts' part, and no more: loads the plug-in as the mod loader does, runs its frames as the engine does, and
 // takes a player's input as commands (key, click, type, wait, show, leave, enter).
 using System; using System.Collections.Generic; using System.Globalization; using System.Linq;
-using Eremite.Controller; using Eremite.MapObjects; using Eremite.Model.State; using Eremite.Services;
+using Eremite.Controller; using Eremite.Model.State; using Eremite.Services;
 using Newtonsoft.Json; using StormControl; using UnityEngine; using UnityEngine.EventSystems; using UnityEngine.InputSystem;
 namespace Example {
 public sealed class Host : IDisposable {
@@ -26,10 +26,10 @@ public sealed class Host : IDisposable {
 
     /// <summary>Runs one command, at least one frame; returns what it could not do, or null.</summary>
     public string Run(string line) {
-        var parts=line.Trim().Split(' ',2); string rest=parts.Length>1?parts[1].Trim():"", problem=null;
+        var parts=line.Trim().Split(' ',2); string rest=parts.Length>1?parts[1].Trim():"", problem=null; int frame=Time.frameCount;
         switch(parts[0]) {
             case "key":
-                if(!Enum.TryParse(rest,true,out Key key)) return "no key " + rest;
+                if(!Enum.TryParse(rest,true,out Key key)) { problem="no key " + rest; break; }
                 Keyboard.current.pressed=key; Frame(); Keyboard.current.pressed=Key.None; break;
             case "click":
                 var words=rest.Split(' '); bool counted=words.Length>1&&words[^1].All(char.IsDigit);
@@ -43,14 +43,15 @@ public sealed class Host : IDisposable {
                 if(GUI.TypeInto!=null) problem="no field " + field[0];
                 GUI.TypeInto=null; break;
             case "wait":
-                if(!float.TryParse(rest,NumberStyles.Float,CultureInfo.InvariantCulture,out float seconds)) return "not a number of seconds: " + rest;
+                if(!float.TryParse(rest,NumberStyles.Float,CultureInfo.InvariantCulture,out float seconds)) { problem="not a number of seconds: " + rest; break; }
                 for(float end=Time.unscaledTime+seconds;Time.unscaledTime<end;) Frame(); break;
             case "show":
                 Frame(); Console.WriteLine(GUI.Drawn.Count==0?"(the menu is closed)":string.Join("\n",Screen)); break;
-            case "leave": Leave(); Frame(); break;
-            case "enter": if(GameController.Instance!=null) return "already in the settlement"; Enter(); Frame(); break;
-            default: return "unknown command " + parts[0];
+            case "leave": Leave(); break;
+            case "enter": if(GameController.Instance!=null) problem="already in the settlement"; else Enter(); break;
+            default: problem="unknown command " + parts[0]; break;
         }
+        if(Time.frameCount==frame) Frame();
         string now=GUI.Drawn.LastOrDefault(d => !d.Button).Text;
         if(now!=null&&now!=status) Console.WriteLine("» " + (status=now));
         return problem;

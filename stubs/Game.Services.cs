@@ -2,7 +2,7 @@
 // plug-in calls, patches or finds by reflection. Each keeps plain state (mostly in the settlement's GameState) and
 // reads it back; nothing is simulated. Settlement services exist only while GameController.Instance is set; the
 // catalog and the meta services live in MainController, also outside a settlement.
-using System; using System.Collections.Generic; using System.Linq; using Cysharp.Threading.Tasks;
+using System; using System.Collections.Generic; using System.Linq;
 using Eremite.Buildings; using Eremite.Characters.Villagers; using Eremite.Controller; using Eremite.MapObjects;
 using Eremite.Model; using Eremite.Model.Configs; using Eremite.Model.Orders; using Eremite.Model.State; using Eremite.Model.Trade;
 using Eremite.Services; using Newtonsoft.Json; using UnityEngine;

@@ -1,4 +1,4 @@
-using System; using System.Linq; using Eremite.Model; using Example; using Newtonsoft.Json; using StormControl;
+using System; using Eremite.Model; using Example; using StormControl;
 using Steamworks; using UnityEngine.EventSystems; using Xunit; using static Tests.Play;
 namespace Tests {
 public class MenuTests {

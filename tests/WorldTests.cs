@@ -1,4 +1,4 @@
-using System; using Eremite.Buildings.UI.Trade; using Eremite.Controller; using Eremite.MapObjects; using Eremite.Model;
+using Eremite.Buildings.UI.Trade; using Eremite.Controller; using Eremite.MapObjects; using Eremite.Model;
 using Eremite.Model.Orders; using Eremite.Services; using Example; using StormControl; using UnityEngine; using Xunit; using static Tests.Play;
 namespace Tests {
 public class WorldTests {
