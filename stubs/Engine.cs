@@ -1,7 +1,7 @@
 // Stand-in for the game engine (UnityEngine): not the engine's code. Only the members the plug-in calls, kept
 // as plain state. Its immediate-mode GUI draws nothing: it records the label lines and buttons of a frame, and
 // lets the host click one button or type into one named field for the next input event.
-using System; using System.Collections.Generic; using System.Linq; using System.Reflection;
+using System; using System.Collections.Generic; using System.Linq; using System.Reflection; using System.Runtime.ExceptionServices;
 namespace UnityEngine {
 public class Object {
     public string name { get; set; }
@@ -16,7 +16,7 @@ public class MonoBehaviour : Object {
     /// <summary>Calls the named method, of any visibility, if the component has one: how the engine runs Awake, Update, OnGUI and OnDestroy.</summary>
     public void SendMessage(string method) {
         try { GetType().GetMethod(method,BindingFlags.Instance|BindingFlags.Public|BindingFlags.NonPublic)?.Invoke(this,null); }
-        catch(TargetInvocationException ex) { throw ex.InnerException; }
+        catch(TargetInvocationException ex) { ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
     }
 }
 public class GameObject : Object {
@@ -80,7 +80,9 @@ public class GUIStyle {
     public GUIStyleState normal=new GUIStyleState(), onNormal=new GUIStyleState(), hover=new GUIStyleState(), onHover=new GUIStyleState(),
         focused=new GUIStyleState(), onFocused=new GUIStyleState(), active=new GUIStyleState(), onActive=new GUIStyleState();
     public GUIStyle() {}
-    public GUIStyle(GUIStyle other) { foreach(var f in typeof(GUIStyle).GetFields()) f.SetValue(this,f.GetValue(other)); }
+    public GUIStyle(GUIStyle other) {
+        foreach(var f in typeof(GUIStyle).GetFields()) f.SetValue(this,f.GetValue(other) is GUIStyleState s ? new GUIStyleState{background=s.background,textColor=s.textColor} : f.GetValue(other));
+    }
     /// <summary>Each character is as wide as the font size.</summary>
     public Vector2 CalcSize(GUIContent content) => new Vector2(content.text.Length*fontSize+padding.horizontal,fontSize+padding.vertical);
     /// <summary>Draws nothing: records the text as a label line of this frame.</summary>
