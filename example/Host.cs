@@ -23,6 +23,8 @@ public sealed class Host : IDisposable {
 
     /// <summary>The lines of the last frame's screen: labels as they are, buttons in brackets.</summary>
     public IEnumerable<string> Screen => GUI.Drawn.Select(d => !d.Button ? d.Text : "[" + d.Text.Trim() + "]" + (d.Enabled ? "" : " (disabled)"));
+    /// <summary>The menu's status line: the last label of the last frame, or null when the menu is closed.</summary>
+    public string Status => GUI.Drawn.LastOrDefault(d => !d.Button).Text;
 
     /// <summary>Runs one command, at least one frame; returns what it could not do, or null.</summary>
     public string Run(string line) {
@@ -52,7 +54,7 @@ public sealed class Host : IDisposable {
             default: problem="unknown command " + parts[0]; break;
         }
         if(Time.frameCount==frame) Frame();
-        string now=GUI.Drawn.LastOrDefault(d => !d.Button).Text;
+        string now=Status;
         if(now!=null&&now!=status) Console.WriteLine("» " + (status=now));
         return problem;
     }

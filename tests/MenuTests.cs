@@ -54,7 +54,7 @@ public class MenuTests {
         Assert.Equal("the button is disabled",host.Run("click 清空不耐烦"));
         Assert.Contains("不兼容",Assert.Throws<InvalidOperationException>(() => Actions.Stock(Game.Catalog.GetGood("Wood"),1,0)).Message);
         host.Do("click 设置","click 恢复本局菜单默认","click 确认执行","click 常用","click 清空不耐烦");
-        Assert.Equal("清空不耐烦：完成。",host.Status());
+        Assert.Equal("清空不耐烦：完成。",host.Status);
     }
     [Fact] public void ScoresAreUploadedUntilSomethingIsModified() {
         using var host=Play.Start("click 资源","click 木材");

@@ -1,5 +1,5 @@
 // Drives the example host as a player does: the menu opened with F8, then key / click / type / wait commands.
-using System; using System.IO; using System.Linq; using Eremite.Services; using Example; using UnityEngine; using Xunit;
+using System; using System.IO; using Eremite.Services; using Example; using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization=true)]
 namespace Tests {
 static class Play {
@@ -8,8 +8,6 @@ static class Play {
     public static void Do(this Host host,params string[] commands) { foreach(var c in commands) Assert.Null(host.Run(c)); }
     /// <summary>The screen after one more frame, a line each.</summary>
     public static string Shown(this Host host) { host.Do("show"); return string.Join("\n",host.Screen); }
-    /// <summary>The status line: the last label the menu draws.</summary>
-    public static string Status(this Host host) => GUI.Drawn.Last(d => !d.Button).Text;
     public static GameServices Services => Host.Services;
     public static int Stock(string good) => Services.StorageService.GetAmount(good);
     /// <summary>What the action printed to the console.</summary>

@@ -9,9 +9,9 @@ public class SettlementTests {
         host.Do("click 浆果","type resource.amount 50","click 设为","type resource.amount 5","click 增加");
         Assert.Equal(55,Stock("Berries")); Assert.Contains("库存  55",host.Shown());
         host.Do("type resource.amount 60","click 减少");
-        Assert.Equal("减少：目标库存不能小于 0 或超过整数范围。",host.Status()); Assert.Equal(55,Stock("Berries"));
+        Assert.Equal("减少：目标库存不能小于 0 或超过整数范围。",host.Status); Assert.Equal(55,Stock("Berries"));
         host.Do("type resource.amount 1x","click 设为");
-        Assert.Equal("设为：请输入 0～2147483647 范围内的整数。",host.Status()); Assert.Equal(55,Stock("Berries"));
+        Assert.Equal("设为：请输入 0～2147483647 范围内的整数。",host.Status); Assert.Equal(55,Stock("Berries"));
     }
     [Fact] public void FavouritesAreKeptInTheConfigAndStockedTogether() {
         using var host=Play.Start("click 资源","click 木材","click 收藏资源","click 石料","click 收藏资源","click 浆果","click 收藏资源","click 取消收藏");
@@ -36,7 +36,7 @@ public class SettlementTests {
         host.Do("click 河狸","type race.count 3","click 添加居民");
         Assert.Equal(4,Services.VillagersService.GetRaceAmount("Beaver"));
         host.Do("type race.count 101","click 添加居民");
-        Assert.Equal("添加居民：请输入 1～100 范围内的整数。",host.Status()); Assert.Equal(4,Services.VillagersService.GetRaceAmount("Beaver"));
+        Assert.Equal("添加居民：请输入 1～100 范围内的整数。",host.Status); Assert.Equal(4,Services.VillagersService.GetRaceAmount("Beaver"));
         host.Do("type raceResolve 15","click 应用 1");
         Assert.Equal(15,Services.ResolveService.GetResolveFor("Beaver"));
     }
@@ -55,16 +55,16 @@ public class SettlementTests {
         using var host=Play.Start("click 居民","click 下一批移民到来");
         Assert.True(Services.NewcomersService.AreNewcomersWaitning());
         host.Do("click 下一批移民到来");
-        Assert.Equal("下一批移民到来：还有待选择的移民。",host.Status());
+        Assert.Equal("下一批移民到来：还有待选择的移民。",host.Status);
     }
     [Fact] public void ImpatienceIsSetBelowTheLossThresholdAndLockedAgainstRising() {
         using var host=Play.Start("click 聚落","type impatience 12","click 应用 1");
         var reputation=Services.ReputationService;
         Assert.Equal(12,reputation.ReputationPenalty.Value);
         host.Do("type impatience 30","click 应用 1");
-        Assert.Equal("不耐烦：不耐烦必须低于失败阈值。",host.Status());
+        Assert.Equal("不耐烦：不耐烦必须低于失败阈值。",host.Status);
         host.Do("click 已关闭 1","type impatience 20","click 应用 1");
-        Assert.Equal("不耐烦：先关闭不耐烦增长锁定。",host.Status());
+        Assert.Equal("不耐烦：先关闭不耐烦增长锁定。",host.Status);
         reputation.AddReputationPenalty(5,ReputationChangeSource.Config,false,"test"); reputation.AddReputationPenalty(-2,ReputationChangeSource.Config,false,"test");
         Assert.Equal(10,reputation.ReputationPenalty.Value);
         host.Do("click 常用","click 清空不耐烦");
@@ -86,9 +86,9 @@ public class SettlementTests {
         var hostility=Services.HostilityService;
         Assert.Equal((1,11),(hostility.Level.Value,hostility.Points.Value));
         host.Do("type hostility -22","click 应用 3");
-        Assert.Equal("增加 / 减少敌意点数（增量）：敌意总点数不能小于 0 或溢出。",host.Status());
+        Assert.Equal("增加 / 减少敌意点数（增量）：敌意总点数不能小于 0 或溢出。",host.Status);
         host.Do("click 已关闭 2","type hostility 5","click 应用 3");
-        Assert.Equal("增加 / 减少敌意点数（增量）：先关闭敌意增长锁定。",host.Status());
+        Assert.Equal("增加 / 减少敌意点数（增量）：先关闭敌意增长锁定。",host.Status);
         hostility.ChangePoints(5);
         host.Do("type hostility -21","click 应用 3");
         Assert.Equal((0,0),(hostility.Level.Value,hostility.Points.Value));
@@ -100,9 +100,9 @@ public class SettlementTests {
         Assert.Contains("冶炼炉    已拥有",host.Shown());
         Assert.Equal((1,1,20),(rewards.wildPicks,rewards.currentPick.rerolls,Stock("Wood")));
         Services.StorageService.Remove(new Good("Wood",15),StorageOperationType.Manual); host.Do("click 按原费用重抽蓝图");
-        Assert.Equal("按原费用重抽蓝图：库存不足以支付重抽费用。",host.Status());
+        Assert.Equal("按原费用重抽蓝图：库存不足以支付重抽费用。",host.Status);
         rewards.currentPick=null; host.Do("click 按原费用重抽蓝图");
-        Assert.StartsWith("按原费用重抽蓝图：当前没有待选蓝图",host.Status());
+        Assert.StartsWith("按原费用重抽蓝图：当前没有待选蓝图",host.Status);
     }
     [Fact] public void PerkStacksGoUpAndDownAndCornerstonePicksAreGrantedAndRerolled() {
         using var host=Play.Start("click 蓝图","click 基石","click 舒适","click 添加一层");
@@ -114,7 +114,7 @@ public class SettlementTests {
         host.Do("click 增加一次基石选择","click 使用剩余次数重抽基石","click 使用剩余次数重抽基石","click 使用剩余次数重抽基石");
         var cornerstones=Services.StateService.State.cornerstones;
         Assert.Equal(new[]{2},cornerstones.extraPicks); Assert.Equal((0,2),(cornerstones.rerollsLeft,cornerstones.currentPick.rerolls));
-        Assert.Equal("使用剩余次数重抽基石：没有待选基石或剩余重抽次数。",host.Status());
+        Assert.Equal("使用剩余次数重抽基石：没有待选基石或剩余重抽次数。",host.Status);
     }
 }
 }

@@ -13,7 +13,7 @@ public class WorldTests {
         var sites=Services.BuildingsService.Constructions;
         Assert.Equal((1f,0.1f),(sites[1].BuildingState.buildingProgress,sites[2].BuildingState.buildingProgress));
         host.Do("click 完成材料已齐的施工");
-        Assert.StartsWith("完成材料已齐的施工：没有材料已送齐的施工",host.Status());
+        Assert.StartsWith("完成材料已齐的施工：没有材料已送齐的施工",host.Status);
         host.Do("click 已关闭 1"); sites[2].BuildingState.goodsDelivered=true; host.Do("wait 1.1");
         Assert.True(sites[2].IsFinished());
     }
@@ -35,11 +35,11 @@ public class WorldTests {
         var trade=Services.StateService.State.trade; Services.StateService.State.engine.time=50; host.Do("wait 1.1");
         Assert.Equal(50,trade.visit.arrivalTime); Assert.All(trade.visit.goods,g => Assert.Equal(60,g.amount));
         host.Do("click 召唤商人","click 随机商人到访");
-        Assert.Equal("随机商人到访：当前商人尚未离开，请先让其离开。",host.Status());
+        Assert.Equal("随机商人到访：当前商人尚未离开，请先让其离开。",host.Status);
         host.Do("click 到访","click 让当前商人离开","click 确认执行");
         Assert.Null(trade.visit);
         Services.TradeService.tradePost=false; host.Do("click 召唤商人","click 走私者","click 所选商人立即到访");
-        Assert.Equal("所选商人立即到访：需要贸易站，且当前没有交易锁定。",host.Status());
+        Assert.Equal("所选商人立即到访：需要贸易站，且当前没有交易锁定。",host.Status);
         Services.TradeService.tradePost=true; host.Do("click 所选商人立即到访");
         Assert.Equal("Smuggler",trade.visit.trader);
     }
@@ -53,9 +53,9 @@ public class WorldTests {
             host.Do("type traderStock 50","click 应用");
             Assert.Equal((50,45,50),(visit.goods[0].amount,goods.Offer.goods["Wood"].storageAmount,goods.Offer.goods["Berries"].storageAmount));
             locks.Add(new object()); host.Do("type traderStock 70","click 应用");
-            Assert.Equal("现有每种商品补至至少：交易被其他操作锁定，请结束该操作后补货。",host.Status()); Assert.Equal(50,visit.goods[0].amount);
+            Assert.Equal("现有每种商品补至至少：交易被其他操作锁定，请结束该操作后补货。",host.Status); Assert.Equal(50,visit.goods[0].amount);
             host.Do("click 让当前商人离开","click 确认执行");
-            Assert.Equal("让当前商人离开：请先关闭原生交易窗口。",host.Status());
+            Assert.Equal("让当前商人离开：请先关闭原生交易窗口。",host.Status);
         } finally { TraderPanel.Instance=null; }
     }
     [Fact] public void PriceIntervalAndRouteSettingsScaleTheTradeValues() {
@@ -82,7 +82,7 @@ public class WorldTests {
         Assert.Equal(Season.Drizzle,gameplay.season);
         host.Do("key F8"); Assert.Equal(2,time.Scale.Value);
         host.Do("key F8"); time.Lock(this); host.Do("type speed 3","click 应用");
-        Assert.Equal("游戏速度（菜单暂停时显示收起后速度）：游戏仍有其他暂停锁，未修改速度。",host.Status());
+        Assert.Equal("游戏速度（菜单暂停时显示收起后速度）：游戏仍有其他暂停锁，未修改速度。",host.Status);
     }
     [Fact] public void OrdersEventsAndGladesAreCompletedAndRevealed() {
         using var host=Play.Start("click 时间","click 完成：Order.Supplies","click 确认执行","click 完成工作：遗迹","click 揭示 Dangerous","click 确认执行");
@@ -90,18 +90,18 @@ public class WorldTests {
         Assert.Equal((true,false),(state.orders[0].completed,state.orders[1].completed));
         Assert.Equal((1f,true,false),(relics[3].state.workProgress,state.glades[0].wasDiscovered,state.glades[1].wasDiscovered));
         host.Do("click 完成工作：雨力钻机");
-        Assert.Equal("完成工作：雨力钻机：请先将事件材料送齐。",host.Status());
+        Assert.Equal("完成工作：雨力钻机：请先将事件材料送齐。",host.Status);
         relics[4].state.goodsDelivered=true; relics[4].state.order=new OrderState(); host.Do("click 完成工作：雨力钻机");
-        Assert.Equal("完成工作：雨力钻机：此事件还有未完成的订单条件。",host.Status()); Assert.Equal(0,relics[4].state.workProgress);
+        Assert.Equal("完成工作：雨力钻机：此事件还有未完成的订单条件。",host.Status); Assert.Equal(0,relics[4].state.workProgress);
     }
     [Fact] public void PermanentProgressChangesIsSavedAndUpgradesFollowTheirBranch() {
         using var host=Play.Start("click 永久进度","click 食物储备","type meta.amount 30","click 增加永久资源","click 确认执行","type meta.amount 500","click 减少永久资源","click 确认执行");
         var meta=MainController.Instance.MetaStateService;
-        Assert.Equal("减少永久资源：数量无效、余额不足或超过整数范围。",host.Status());
+        Assert.Equal("减少永久资源：数量无效、余额不足或超过整数范围。",host.Status);
         Assert.Equal(130,meta.state.currencies["FoodStockpiles"]); Assert.Contains("\"FoodStockpiles\":130",meta.lastSave);
         Assert.True(host.Plugin.Config.Bind("Progress","PermanentModified",false,"").Value);
         host.Do("leave","click 解锁：档案馆","click 确认执行");
-        Assert.Equal("解锁：档案馆：请先解锁同一分支的前置升级。",host.Status());
+        Assert.Equal("解锁：档案馆：请先解锁同一分支的前置升级。",host.Status);
         host.Do("click 解锁：粮仓","click 确认执行","click 解锁：档案馆","click 确认执行","type metaLevel 2","click 应用","click 确认执行");
         Assert.Equal(new[]{"Granary","Archive"},meta.Capital.unlockedUpgrades); Assert.Equal(meta.Capital.unlockedUpgrades,meta.state.embarkBonuses);
         Assert.Equal(2,meta.Level.level);
