@@ -25,10 +25,10 @@ public class GameObject : Object {
     public T AddComponent<T>() where T : MonoBehaviour, new() { var c=new T{name=name}; c.SendMessage("Awake"); return c; }
 }
 public class Texture : Object { public FilterMode filterMode { get; set; } }
+/// <summary>Nothing is drawn, so the pixels are not kept.</summary>
 public class Texture2D : Texture {
-    readonly Color[] pixels; readonly int width;
-    public Texture2D(int width,int height) { this.width=width; pixels=new Color[width*height]; }
-    public void SetPixel(int x,int y,Color color) => pixels[y*width+x]=color;
+    public Texture2D(int width,int height) {}
+    public void SetPixel(int x,int y,Color color) {}
     public void Apply() {}
 }
 public class Font : Object {
