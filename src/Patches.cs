@@ -48,7 +48,7 @@ public static class Patches {
         Add(typeof(TimeScaleService),"SpeedUp","SpeedStep",prefix:true); Add(typeof(TimeScaleService),"SlowDown","SpeedStep",prefix:true);
         // The filters choose overloads by their first parameter type. The string-keyed
         // GetValueInCurrency gets sell scaling and the EffectModel-keyed one gets buy scaling.
-        Add(typeof(TradeService),"GetValueInCurrency","Price",filter:m=>m.GetParameters().Length==2&&m.GetParameters()[0].ParameterType==typeof(string));
+        Add(typeof(TradeService),"GetValueInCurrency","SellPrice",filter:m=>m.GetParameters().Length==2&&m.GetParameters()[0].ParameterType==typeof(string));
         Add(typeof(TradeService),"GetBuyValueInCurrency","BuyPrice",filter:m=>m.GetParameters().Length==2&&m.GetParameters()[0].ParameterType==typeof(string));
         Add(typeof(TradeService),"GetValueInCurrency","BuyPrice",filter:m=>m.GetParameters().Length==2&&m.GetParameters()[0].ParameterType==typeof(EffectModel));
         // Steamworks is found by type name across the loaded assemblies, so no compile-time
@@ -132,7 +132,7 @@ public static class Patches {
     /// removes nothing.
     /// </summary>
     static void RemoveGood(ref Good good,StorageOperationType type) { if(Active?.Flag("noWater")==true && type==StorageOperationType.WaterProduction) good.amount=0; }
-    static void Price(ref float __result) { var s=Active; if(s!=null) __result=Numbers.ScaleFloat(__result,s.Get("sellPrice")); }
+    static void SellPrice(ref float __result) { var s=Active; if(s!=null) __result=Numbers.ScaleFloat(__result,s.Get("sellPrice")); }
     static void BuyPrice(ref float __result) { var s=Active; if(s!=null) __result=Numbers.ScaleFloat(__result,s.Get("buyPrice")); }
     /// <summary>
     /// Uploads are skipped only while the plugin exists and BlockScores is set.
