@@ -97,7 +97,7 @@ public static class Patches {
     /// <summary>
     /// The sum is taken in long and capped at int.MaxValue so a large bonus cannot wrap negative.
     /// </summary>
-    static void Housing(ref int __result) { var s=Active; if(s!=null) __result=(int)Math.Min(int.MaxValue,(long)__result+(long)s.Get("housing",0)); }
+    static void Housing(ref int __result) { var s=Active; if(s!=null) __result=(int)Math.Min(int.MaxValue,__result+(long)s.Get("housing",0)); }
     static void Food(ref float __result) { if(Active?.Flag("noFood")==true) __result=1; }
     /// <summary>
     /// A rate of 0 means fuel never burns out. Any other rate divides the time: a rate of 2 turns
